@@ -80,8 +80,10 @@ namespace Google.Apis.Calendar.v3
 
         public Task<Events> ExecuteAsync() => Task.FromResult(new Events
         {
-            Items = _events.Items.Where(e => (ShowDeleted || e.Status != "cancelled") && e.Start.AsDateTime() < TimeMax && e.End.AsDateTime() > TimeMin).ToList()
+            Items = _events.Items.Where(e => (ShowDeleted || e.Status != "cancelled") && When(e.Start) < TimeMax && When(e.End) > TimeMin).ToList()
         });
+
+        private static DateTime When(EventDateTime time) => time.DateTime ?? DateTime.Parse(time.Date);
     }
 }
 
@@ -139,7 +141,5 @@ namespace Google.Apis.Calendar.v3.Data
         public string Date { get; set; }
 
         public DateTime? DateTime { get; set; }
-
-        public DateTime AsDateTime() => DateTime ?? System.DateTime.Parse(Date);
     }
 }
