@@ -1,7 +1,7 @@
 // Stands in for DDay.iCal, which NuGet does not serve (and Ical.Net does not restore for net48):
 // just what the Outlook.com importer calls. It reads a calendar's VEVENTs with times in UTC, in
 // local time (a TZID is read as this machine's local time too) and all-day dates. It does not expand
-// recurrence rules: a recurring event gives only its first occurrence.
+// recurrence rules (a recurring event gives only its first occurrence), nor a DURATION.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
