@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -9,6 +10,7 @@ using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Util.Store;
 using Oblatix.ManicTime.Client.ActivityTimelines;
 using Oblatix.ManicTime.Client.Plugins;
+using Oblatix.ManicTime.Client.Views;
 using Oblatix.ManicTime.Common;
 using Oblatix.ManicTime.Shared.Plugins;
 using Xunit;
@@ -19,7 +21,30 @@ public class GoogleCalendarTests
 
     private readonly PluginHost _host = TestPlugins.Load();
 
+    public GoogleCalendarTests() => Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_DATA", Path.GetFullPath("account.json"));
+
     private GoogleCalendarTimeline CreateTimeline() => (GoogleCalendarTimeline)_host.GetInstance<ITimelineFactory>().Create(Type, "ManicTime/Generic/Group");
+
+    private AddGoogleCalendarTimelineViewModel Wizard(GoogleCalendarTimeline edited)
+    {
+        var wizard = ((SourceTypeRegistry)_host.GetInstance<ISourceTypeRegistry>()).AddTimelineViewModelFactories[Type]();
+        wizard.State = new TimelineEditorWizardState { Timeline = edited };
+        return (AddGoogleCalendarTimelineViewModel)wizard;
+    }
+
+    /// <summary>Spoils the user's stored sign-in, so that signing in fails.</summary>
+    private static void SpoilSignIn(string user) => File.WriteAllText(Path.Combine(GoogleCalendarLoaderPlugin.KeyPath, typeof(TokenResponse).FullName + "-" + user), "{");
+
+    private static Task SignIn(string user) => new FileDataStore(GoogleCalendarLoaderPlugin.KeyPath, true).StoreAsync(user, new TokenResponse { AccessToken = "a", RefreshToken = "r" });
+
+    /// <summary>Takes a step of the wizard, and waits (ten seconds at most) until it tells of a change of that property.</summary>
+    private static Task Step(AddGoogleCalendarTimelineViewModel wizard, string property, Action step)
+    {
+        var told = new TaskCompletionSource<bool>();
+        wizard.PropertyChanged += (s, e) => { if (e.PropertyName == property) told.TrySetResult(true); };
+        step();
+        return Task.WhenAny(told.Task, Task.Delay(10000));
+    }
 
     [Fact]
     public void LoadingRegistersTheServiceTheTypesAndTheWizard()
@@ -36,8 +61,7 @@ public class GoogleCalendarTests
     [Fact]
     public async Task GetCalendarEventsGivesTheSelectedCalendarsEventsInTheRange()
     {
-        Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_DATA", Path.GetFullPath("account.json"));
-        await new FileDataStore(GoogleCalendarLoaderPlugin.KeyPath, true).StoreAsync(User.CurrentUser, new TokenResponse { AccessToken = "a", RefreshToken = "r" });
+        await SignIn(User.CurrentUser);
         var service = _host.GetInstance<GoogleCalendarService>();
 
         var groups = await service.GetCalendarEvents(User.CurrentUser, new DateTime(2026, 12, 1), new DateTime(2026, 12, 31), null);
@@ -50,6 +74,38 @@ public class GoogleCalendarTests
         groups = await service.GetCalendarEvents(User.CurrentUser, new DateTime(2026, 12, 1), new DateTime(2026, 12, 31), new[] { "team@example.com", "holidays@example.com" });
 
         Assert.Equal(new[] { "Team" }, groups.Select(g => g.Title));
+    }
+
+    [Fact]
+    public async Task AuthorizingReportsAFailedSignInOnceAndClearsItOnRetry()
+    {
+        var wizard = Wizard(null);
+        var errors = new List<Exception>();
+        wizard.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(wizard.Error)) errors.Add(wizard.Error); };
+        SpoilSignIn(User.CurrentUser);
+
+        await Step(wizard, nameof(wizard.ConnectionSuccessful), () => wizard.AuthorizeCommand.Execute(null));
+
+        Assert.False(wizard.ConnectionSuccessful);
+        Assert.NotNull(Assert.Single(errors));
+
+        await SignIn(User.CurrentUser);
+        await Step(wizard, nameof(wizard.ConnectionSuccessful), () => wizard.AuthorizeCommand.Execute(null));
+
+        Assert.Null(errors[1]); // the calendar list's colours that come next need WPF: on Windows the wizard shows success
+    }
+
+    [Fact]
+    public async Task EditingShowsTheErrorWhenSignInFails()
+    {
+        var timeline = CreateTimeline();
+        timeline.TimelineKey = "someone";
+        SpoilSignIn("someone");
+        var wizard = Wizard(timeline);
+
+        await Step(wizard, nameof(wizard.Error), () => wizard.OnViewLoaded(false));
+
+        Assert.NotNull(wizard.Error);
     }
 
     [Fact]

@@ -110,12 +110,15 @@ public class OutlookDotComCalendarTests
     public void SearchGivesTheEventsOfTheDays()
     {
         var day = (int)(new DateTime(2026, 12, 14).Ticks / TimeSpan.TicksPerDay);
-        var activities = ((SourceTypeRegistry)_host.GetInstance<ISourceTypeRegistry>()).ActivityFetchers[Type]
-            .Enumerate(new Timeline[] { Timeline(_work) }, day, day, null, false).ToArray();
+        var fetcher = ((SourceTypeRegistry)_host.GetInstance<ISourceTypeRegistry>()).ActivityFetchers[Type];
+        var activities = fetcher.Enumerate(new Timeline[] { Timeline(_work) }, day, day, null, false).ToArray();
 
         Assert.Equal(new[] { "Standup (Room 1) [Blue, Daily]", "Holiday" }, activities.Select(a => a.DisplayName));
         Assert.Equal(new DateTime(2026, 12, 14, 8, 30, 0), activities[0].StartTime);
         Assert.Equal(new DateTime(2026, 12, 15), activities[1].EndTime);
+
+        var holiday = fetcher.Enumerate(new Timeline[] { Timeline(_work) }, day - 1, day + 1, null, false).Single(a => a.DisplayName == "Holiday");
+        Assert.Equal((new DateTime(2026, 12, 14), new DateTime(2026, 12, 15)), (holiday.StartTime, holiday.EndTime));
     }
 
     [Fact]

@@ -122,6 +122,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             request.TimeMin = from;
             request.TimeMax = to;
             request.ShowDeleted = true;
+            request.SingleEvents = true;
             return await request.ExecuteAsync();
         }
 

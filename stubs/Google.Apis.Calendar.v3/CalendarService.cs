@@ -2,7 +2,8 @@
 // and for Google's server: just what GoogleCalendarService calls. It reads one account's colours,
 // calendar list and events, in the API's own JSON shapes, from the file that the environment variable
 // GOOGLE_CALENDAR_DATA names, and answers as the server does: the events of a calendar that overlap
-// [TimeMin, TimeMax), cancelled ones only with ShowDeleted. One object serves as each resource.
+// [TimeMin, TimeMax), cancelled ones only with ShowDeleted. It keeps no recurring events, so
+// SingleEvents (give each instance of one) changes nothing. One object serves as each resource.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -77,6 +78,8 @@ namespace Google.Apis.Calendar.v3
         public DateTime TimeMax { get; set; }
 
         public bool ShowDeleted { get; set; }
+
+        public bool SingleEvents { get; set; }
 
         public Task<Events> ExecuteAsync() => Task.FromResult(new Events
         {

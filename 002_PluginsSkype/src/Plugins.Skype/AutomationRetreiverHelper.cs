@@ -83,7 +83,7 @@ namespace Plugins.Skype
                         return elementNode;
                     }
 
-                    var returnElementNode = GetChild(elementNode, rules, ruleIndex + 1, extractValue);
+                    var returnElementNode = ruleIndex < rules.Length - 1 ? GetChild(elementNode, rules, ruleIndex + 1, extractValue) : null;
                     if (returnElementNode != null)
                         return returnElementNode;
                 }

@@ -143,7 +143,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 Title = string.IsNullOrEmpty(State.Timeline.Title)
                     ? BasicResources.GoogleTimelineTitle
                     : State.Timeline.Title;
-                await LoadCalendarListAsync();
+                try
+                {
+                    await LoadCalendarListAsync();
+                }
+                catch (Exception exc)
+                {
+                    Error = exc;
+                }
             }
 
             AuthorizeCommand.IsEnabled = isNewTimeline;
@@ -159,6 +166,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                     CanCancel = true;
                     cts = new CancellationTokenSource();
                     await WaitForCredentialsAsync(cts.Token);
+                    Error = null;
                 }
                 catch (OperationCanceledException){}
                 catch (Exception exc)
@@ -176,7 +184,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
             try
             {
-                await LoadCalendarListAsync();
+                if (credential != null)
+                    await LoadCalendarListAsync();
             }
             catch (Exception exc)
             {

@@ -49,8 +49,8 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
 
         if (e.IsAllDay)
         {
-          activity.StartTime = from;
-          activity.EndTime = to;
+          activity.StartTime = from > occurrence.Period.StartTime.Local.ToLocalTime() ? from : occurrence.Period.StartTime.Local.ToLocalTime();
+          activity.EndTime = to < occurrence.Period.EndTime.Local.ToLocalTime() ? to : occurrence.Period.EndTime.Local.ToLocalTime();
 
           (activity as ICanSetIsActive)?.SetIsActive(false);
         }
