@@ -54,7 +54,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
                 string[] scopes = {CalendarService.Scope.CalendarReadonly};
 
-                var cred =
+                return
                     await
                     GoogleWebAuthorizationBroker.AuthorizeAsync(
                         secrets,
@@ -62,8 +62,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                         timelineKey,
                         cancellationToken,
                         _store).ConfigureAwait(false);
-                
-                return cred;
 
             }
             catch (ArgumentException)
@@ -88,7 +86,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var calendarList = await service.CalendarList.List().ExecuteAsync();
             var calendars = calendarList.Items.Where(entry =>
             {
-                if ((entry.Selected == true))
+                if (entry.Selected == true)
                 {
                     if (calendarIds != null)
                     {
@@ -132,15 +130,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             return System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
         }
 
-        private GoogleCalendarListItem CreateGoogleCalendarListItem(CalendarListEntry newCalendar)
+        private GoogleCalendarListItem CreateGoogleCalendarListItem(CalendarListEntry calendar)
         {
             return new GoogleCalendarListItem()
             {
                 IsChecked = false,
-                Summary = newCalendar.Summary,
-                Id = newCalendar.Id,
-                Description = newCalendar.Description,
-                BackgroundColor = GetColor(int.Parse(newCalendar.ColorId)).ToString()
+                Summary = calendar.Summary,
+                Id = calendar.Id,
+                Description = calendar.Description,
+                BackgroundColor = GetColor(int.Parse(calendar.ColorId)).ToString()
             };
         }
 

@@ -98,20 +98,20 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             }
         }
 
-        private bool _categoriesLoaded;
+        private bool _calendarListVisible;
         
         /// <summary>
         /// Is the calendar list visible?
         /// </summary>
         public bool CalendarListVisible
         {
-            get { return _categoriesLoaded; }
+            get { return _calendarListVisible; }
             set
             {
-                if (_categoriesLoaded == value)
+                if (_calendarListVisible == value)
                     return;
 
-                _categoriesLoaded = value;
+                _calendarListVisible = value;
                 PropertyChangedNotification(nameof(CalendarListVisible));
             }
         }
@@ -253,16 +253,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             timeline.Title = string.IsNullOrEmpty(Title) ? BasicResources.GoogleTimelineTitle : Title;
             timeline.UpdateInterval = TimeSpan.FromMinutes(10);
 
-            var calIds = CalendarList.Where(c => c.IsChecked).ToArray();
+            var checkedCalendars = CalendarList.Where(c => c.IsChecked).ToArray();
 
-            if (!calIds.Any())
+            if (!checkedCalendars.Any())
             {
                 Error = new Exception("At least one calendar must be selected.");
                 ConnectionStatusVisible = true;
                 return false;
             }
 
-            timeline.CalendarsToShow = calIds.Select(c => c.Id).ToArray();
+            timeline.CalendarsToShow = checkedCalendars.Select(c => c.Id).ToArray();
 
             if (State.Timeline == null)
                 State.NewTimelines.Add(timeline);
