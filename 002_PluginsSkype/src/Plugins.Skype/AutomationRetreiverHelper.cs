@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Automation;
@@ -17,16 +16,15 @@ namespace Plugins.Skype
 
         public string GetTextFromPath(IntPtr windowHandle, ControlType[][] rules)
         {
-            return GetUrlFromPath(windowHandle, rules, t => t.ToString());
+            return GetValueFromPath(windowHandle, rules, t => t.ToString());
         }
         
         public bool TestRulePath(IntPtr windowHandle, ControlType[][] rules)
         {
-            var e = GetChild(AutomationElement.FromHandle(windowHandle), rules, 0, t => t.ToString());
-            return e != null;
+            return GetChild(AutomationElement.FromHandle(windowHandle), rules, 0, t => t.ToString()) != null;
         }
 
-        private T GetUrlFromPath<T>(IntPtr windowHandle, ControlType[][] rules, Func<string, T> extractValue) where T : class
+        private T GetValueFromPath<T>(IntPtr windowHandle, ControlType[][] rules, Func<string, T> extractValue) where T : class
         {
             try
             {
@@ -101,10 +99,10 @@ namespace Plugins.Skype
             {
                 if (child.GetSupportedPatterns().Contains(ValuePattern.Pattern))
                 {
-                    var url = child.GetCurrentPattern(ValuePattern.Pattern) as ValuePattern;
-                    if (url != null)
+                    var valuePattern = child.GetCurrentPattern(ValuePattern.Pattern) as ValuePattern;
+                    if (valuePattern != null)
                     {
-                        value = extractValue(url.Current.Value);
+                        value = extractValue(valuePattern.Current.Value);
                     }
                 }
 
@@ -133,10 +131,10 @@ namespace Plugins.Skype
             {
                 if (child.GetSupportedPatterns().Contains(SelectionItemPattern.Pattern))
                 {
-                    var url = child.GetCurrentPattern(SelectionItemPattern.Pattern) as SelectionItemPattern;
-                    if (url != null)
+                    var selectionItemPattern = child.GetCurrentPattern(SelectionItemPattern.Pattern) as SelectionItemPattern;
+                    if (selectionItemPattern != null)
                     {
-                        return url.Current.IsSelected;
+                        return selectionItemPattern.Current.IsSelected;
                     }
                 }
             }

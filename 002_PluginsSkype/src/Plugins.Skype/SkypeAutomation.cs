@@ -5,12 +5,12 @@ namespace Plugins.Skype
 {
     public class SkypeAutomation
     {
-        private readonly AutomationRetreiverHelper _urlRetreiverHelper;
+        private readonly AutomationRetreiverHelper _automationRetreiverHelper;
         private readonly ControlType[][] _chromeRules;
 
         public SkypeAutomation()
         {
-            _urlRetreiverHelper = new AutomationRetreiverHelper();
+            _automationRetreiverHelper = new AutomationRetreiverHelper();
             _chromeRules = new[]
             {
                 new[] { ControlType.Pane },
@@ -21,12 +21,12 @@ namespace Plugins.Skype
         
         public bool TestRules(IntPtr windowHandle)
         {
-            return _urlRetreiverHelper.TestRulePath(windowHandle, _chromeRules);
+            return _automationRetreiverHelper.TestRulePath(windowHandle, _chromeRules);
         }
 
         public string GetDocumentFromProcess(IntPtr windowHandle)
         {
-            return _urlRetreiverHelper.GetTextFromPath(windowHandle, _chromeRules);
+            return _automationRetreiverHelper.GetTextFromPath(windowHandle, _chromeRules);
         }
     }
 }
