@@ -11,7 +11,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
 {
 	public static class OutlookDotComCalendarImporter
 	{
-		public static Activity[] GetEvents(IEnumerable<Timelines.OutlookDotComCalendar.OutlookDotComCalendar> calendars, Func<Oblatix.ManicTime.Plugins.Groups.Group> createGroup, Func<Activity> createActivity, DateTime from, DateTime to)
+		public static Activity[] GetEvents(IEnumerable<OutlookDotComCalendar> calendars, Func<Oblatix.ManicTime.Plugins.Groups.Group> createGroup, Func<Activity> createActivity, DateTime from, DateTime to)
 		{
 			return calendars.SelectMany(c => 
 			{
@@ -32,7 +32,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
 
       var index = 0;
 
-      var info = new List<Activity>();
+      var activities = new List<Activity>();
       foreach (var occurrence in occurrences)
       {
         var e = occurrence.Source as DDay.iCal.Event;
@@ -60,10 +60,10 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
           activity.EndTime = to < occurrence.Period.EndTime.Local.ToLocalTime() ? to : occurrence.Period.EndTime.Local.ToLocalTime();
         }
 
-        info.Add(activity);
+        activities.Add(activity);
       }
 
-      return info.ToArray();
+      return activities.ToArray();
     }
 
 		public static string GetCalendarName(string url)

@@ -49,7 +49,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar
 				.WithIcon32Path("pack://application:,,,/ClientPlugins.Timelines.OutlookDotComCalendar;component/Images/OutlookDotCom.png")
 				.WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.OutlookDotComCalendar.Description")));
 
-			sourceTypeRegistry.RegisterActivityFetcher("ManicTime/OutlookDotComCalendar", objectBuilder.Build<OutlookDotComCalendarActivityFetcher>());
+			sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, objectBuilder.Build<OutlookDotComCalendarActivityFetcher>());
 		}
 	}
 }

@@ -137,8 +137,7 @@ namespace ClientPlugins.Timelines.OutlookDotComCalendar.Wizard
     {
       return Task.Run(() => Application.Current.Dispatcher.Invoke(() =>
       {
-        int tmpInt;
-        if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out tmpInt))
+        if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
         {
           UpdateInterval = "60";
         }
